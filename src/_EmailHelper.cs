@@ -1,0 +1,9 @@
+namespace OpenSesameApp
+{
+    /// <summary>
+    /// Declares no members, so it adds no behaviour of its own.
+    /// </summary>
+    class _EmailHelper
+    {
+    }
+}
