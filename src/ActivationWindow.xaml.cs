@@ -1,9 +1,6 @@
 using OpenSesameApp.Analytica;
-using OpenSesameApp.Settings;
-using OpenSesameApp.Updates;
 using System.Windows;
 using System.Windows.Controls;
-using static OpenSesameApp.SesamePackage.Core.Models.EULA;
 
 namespace OpenSesameApp
 {

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using OpenSesameApp.Analytica;
 
 namespace OpenSesameApp
 {
@@ -602,7 +603,7 @@ namespace OpenSesameApp
     {
         public static bool isCalibrating(this State s)
         {
-            return s != State.FINISHED && s != State.CENTER;
+            return s != State.FINISHED && s != State.UNINITIALIZED;
         }
     }
 }

@@ -521,7 +521,7 @@ namespace OpenSesameApp
                 }
                 else if (e.PropertyName == "cursorControlMode")
                 {
-                    if ((ActionSelectionMenu.enumCursorControlMode)Properties.Settings.Default.cursorControlMode == ActionSelectionMenu.enumCursorControlMode.Absolute)
+                    if ((CursorControlModes)Properties.Settings.Default.cursorControlMode == CursorControlModes.Absolute)
                     {
                         mouseMovementCalculator = absoluteMovementCalculator;
                     }
@@ -1556,7 +1556,7 @@ namespace OpenSesameApp
                                         // A negative click location means no dwell anchor exists
                                         // yet. This re-anchoring only happens when multiple
                                         // display support is disabled.
-                                        if (Properties.Settings.Default.MultipleDisplaySupport == MultipleDisplaySupportMode.Disabled &&
+                                        if (Properties.Settings.Default.MultipleDisplaySupport == Displays.MultipleDisplaySupport.Primary &&
                                             (clickLocationX < 0 || clickLocationY < 0))
                                         {
                                             clickLocationX = mouseX;
@@ -2054,7 +2054,7 @@ namespace OpenSesameApp
             initialFaceFound = false;
             reportedFaceLost = false;
             captureFaceFlag = true;
-            if ((ActionSelectionMenu.enumCursorControlMode)Properties.Settings.Default.cursorControlMode == ActionSelectionMenu.enumCursorControlMode.Absolute)
+            if ((CursorControlModes)Properties.Settings.Default.cursorControlMode == CursorControlModes.Absolute)
             {
                 mouseMovementCalculator = absoluteMovementCalculator;
             }

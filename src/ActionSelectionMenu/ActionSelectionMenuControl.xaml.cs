@@ -1,6 +1,7 @@
 using OpenSesameApp;
 using OpenSesameApp.Displays;
 using OpenSesameApp.Utils;
+using OpenSesameApp.Action_Bar;
 using Point = System.Windows.Point;
 using System;
 using System.Collections.Generic;

@@ -11,8 +11,6 @@ using OpenSesameApp.Actions;
 using OpenSesameApp.Utils;
 using OpenSesameApp.Displays;
 using OpenSesameApp.Localization;
-using OpenSesameApp.Classifier;
-using OpenSesameApp.SocketServer;
 
 namespace OpenSesameApp.Action_Bar
 {
@@ -61,7 +59,7 @@ namespace OpenSesameApp.Action_Bar
             DisplayManager displayManager = DisplayManager.Instance;
             // Single mode covers only the primary screen. Otherwise the window spans all displays
             // starting at MinX/MinY, so canvas X is relative to MinX.
-            if (Properties.Settings.Default.MultipleDisplaySupport == PreferenceMultipleDisplaySupport.DISPLAY_MODE_SINGLE)
+            if (Properties.Settings.Default.MultipleDisplaySupport == MultipleDisplaySupport.Primary)
             {
                 System.Drawing.Rectangle screen = displayManager.PrimaryScreen.Bounds;
                 this.Top = screen.Top;
@@ -326,7 +324,7 @@ namespace OpenSesameApp.Action_Bar
         public void updateMovement(double mouseX, double mouseY)
         {
             DisplayManager displayManager = DisplayManager.Instance;
-            if (Properties.Settings.Default.MultipleDisplaySupport == PreferenceMultipleDisplaySupport.DISPLAY_MODE_SINGLE)
+            if (Properties.Settings.Default.MultipleDisplaySupport == MultipleDisplaySupport.Primary)
             {
                 // The bar is centred horizontally on the pointer, with its bottom edge 15 above
                 // it.
@@ -564,7 +562,7 @@ namespace OpenSesameApp.Action_Bar
                 double newY = barPositionBeforeReposition.Y + diff.Y;
 
                 DisplayManager displayManager = DisplayManager.Instance;
-                if (Properties.Settings.Default.MultipleDisplaySupport == PreferenceMultipleDisplaySupport.DISPLAY_MODE_SINGLE)
+                if (Properties.Settings.Default.MultipleDisplaySupport == MultipleDisplaySupport.Primary)
                 {
                     
                     double maxX = SystemHelpers.fixDpiX(displayManager.PrimaryScreen.Bounds.Width) - this.mainCanvas.Width;

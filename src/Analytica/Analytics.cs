@@ -58,7 +58,7 @@ namespace OpenSesameApp.Analytica
         /// <summary>
         /// async void: callers cannot await this or catch its exceptions.
         /// </summary>
-        public async void TrackAsync(string eventName, object properties)
+        public async void TrackAsync(string eventName, object properties = null)
         {
             if (disableAll) return;
             // call it with MixpanelClient's object

@@ -1,6 +1,5 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using OpenSesameApp.FirstTimeConfig;
 using System;
 using System.Drawing;
 

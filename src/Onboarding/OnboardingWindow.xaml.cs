@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using System.Speech.Recognition;
 using Microsoft.Win32;
 using OpenSesameApp.Properties;
-using OpenSesameApp.GlobalActions;
 using System.Resources;
 using Serilog;
 using OpenSesameApp.Localization;
