@@ -120,7 +120,8 @@ namespace OpenSesameApp
         /// </summary>
         public static void removeFromAltTab(Window window)
         {
-            IntPtr hwnd = new WindowInteropHelper(window).Handle;
+            // Callers do this before Show, so the handle is made here.
+            IntPtr hwnd = new WindowInteropHelper(window).EnsureHandle();
             int exStyle = GetWindowLong(hwnd, GWL_EXSTYLE);
             exStyle = (exStyle | WS_EX_TOOLWINDOW) & ~WS_EX_APPWINDOW;
             SetWindowLong(hwnd, GWL_EXSTYLE, exStyle);

@@ -1,6 +1,4 @@
-using System;
 using System.Windows;
-using OpenSesameApp.Utils;
 
 namespace OpenSesameApp
 {
@@ -20,8 +18,6 @@ namespace OpenSesameApp
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             mainWindow = new MainWindow();
-            // Closing the visible window ends the application, the hidden owner with it.
-            mainWindow.Closed += (s, args) => FrameworkUtils.shutDownApplication();
             mainWindow.Show();
         }
     }
