@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -19,9 +18,7 @@ namespace OpenSesameApp
     /// </summary>
     public partial class CursorInterfaceWindow : Window
     {
-        private const int GWL_EXSTYLE = -20;
         private const int WS_EX_TRANSPARENT = 0x20;
-        private const int WS_EX_LAYERED = 0x80000;
 
         // Menu items are centred on the rim of the menu background, so half an item (80 / 2)
         // reaches past it.
@@ -70,13 +67,14 @@ namespace OpenSesameApp
         }
 
         /// <summary>
-        /// Makes the window click-through: mouse input goes to the windows below it.
+        /// Makes the window click-through: mouse input goes to the windows below it (the window is
+        /// already layered, as AllowsTransparency makes it).
         /// </summary>
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
-            int exStyle = GetWindowLong(hwnd, GWL_EXSTYLE);
-            SetWindowLong(hwnd, GWL_EXSTYLE, exStyle | WS_EX_TRANSPARENT | WS_EX_LAYERED);
+            int exStyle = SystemHelpers.GetWindowLong(hwnd, SystemHelpers.GWL_EXSTYLE);
+            SystemHelpers.SetWindowLong(hwnd, SystemHelpers.GWL_EXSTYLE, exStyle | WS_EX_TRANSPARENT);
         }
 
         public ActionSelectionMenuControl getASM()
@@ -197,11 +195,5 @@ namespace OpenSesameApp
         {
             return windowY * SystemHelpers.getDpiYScale() + DisplayManager.Instance.MinY;
         }
-
-        [DllImport("user32.dll")]
-        private static extern int GetWindowLong(IntPtr hwnd, int index);
-
-        [DllImport("user32.dll")]
-        private static extern int SetWindowLong(IntPtr hwnd, int index, int newStyle);
     }
 }

@@ -16,7 +16,7 @@ namespace OpenSesameApp
         private static double dpiY;
         private static bool dpiRead;
 
-        private const int GWL_EXSTYLE = -20;
+        internal const int GWL_EXSTYLE = -20;
         private const int WS_EX_TOOLWINDOW = 0x00000080;
         private const int WS_EX_APPWINDOW = 0x00040000;
         private static readonly IntPtr HWND_TOP = new IntPtr(0);
@@ -27,10 +27,10 @@ namespace OpenSesameApp
         private const uint SWP_NOACTIVATE = 0x0010;
 
         [DllImport("user32.dll")]
-        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
+        internal static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 
         [DllImport("user32.dll")]
-        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
+        internal static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         [DllImport("user32.dll")]
         private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint uFlags);

@@ -2,12 +2,10 @@ namespace OpenSesameApp.Action_Bar
 {
     /// <summary>
     /// Values its XAML use sets. The outline itself is laid out from the control's own size when
-    /// it loads (layoutSegments).
+    /// it loads (layoutSegments), and its progress is set through Progress.
     /// </summary>
     public partial class RoundedRectProgressBar
     {
-        private double percent;
-
         public double Radius { get; set; }
 
         public double ProgressMeasureHeight { get; set; }
@@ -15,19 +13,8 @@ namespace OpenSesameApp.Action_Bar
         public double ProgressMeasureWidth { get; set; }
 
         /// <summary>
-        /// Progress in percent, 0..100; applied once the outline has been laid out.
+        /// Progress in percent as the XAML gives it (always 0, before the outline exists).
         /// </summary>
-        public double Percent
-        {
-            get { return percent; }
-            set
-            {
-                percent = value;
-                if (totalLength > 0)
-                {
-                    setProgress(value / 100);
-                }
-            }
-        }
+        public double Percent { get; set; }
     }
 }

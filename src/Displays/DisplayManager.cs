@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -11,12 +10,7 @@ namespace OpenSesameApp.Displays
     /// </summary>
     public class DisplayManager
     {
-        private static readonly Lazy<DisplayManager> instance = new Lazy<DisplayManager>(() => new DisplayManager());
-
-        public static DisplayManager Instance
-        {
-            get { return instance.Value; }
-        }
+        public static DisplayManager Instance { get; } = new DisplayManager();
 
         private DisplayManager()
         {

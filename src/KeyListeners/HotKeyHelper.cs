@@ -22,7 +22,6 @@ namespace OpenSesameApp.KeyListeners
         private readonly Action<SesameKeyGesture> onHotKeyPressed;
         private readonly Dictionary<int, SesameKeyGesture> registeredHotKeys = new Dictionary<int, SesameKeyGesture>();
         private int nextId = 1;
-        private bool disposed = false;
 
         /// <summary>
         /// The window must already have its handle (call from OnSourceInitialized or later).
@@ -38,10 +37,6 @@ namespace OpenSesameApp.KeyListeners
 
         public void ListenForHotKey(SesameKeyGesture keyGesture)
         {
-            // Windows refuses a second registration of the same combination; the first one stays.
-            if (this.registeredHotKeys.ContainsValue(keyGesture))
-                return;
-
             HotKeyModifiers modifiers = 0;
             if ((keyGesture.Modifiers & ModifierKeys.Alt) != 0) modifiers |= HotKeyModifiers.Alt;
             if ((keyGesture.Modifiers & ModifierKeys.Control) != 0) modifiers |= HotKeyModifiers.Control;
@@ -50,6 +45,8 @@ namespace OpenSesameApp.KeyListeners
 
             int id = this.nextId++;
             int virtualKey = KeyInterop.VirtualKeyFromKey(keyGesture.Key);
+            // Windows refuses a combination that is already registered (also by this window);
+            // the first registration then stays.
             if (!RegisterHotKey(this.windowHandle, id, (uint)modifiers, (uint)virtualKey))
             {
                 Log.Warning("Could not register hotkey {0} (error {1})", keyGesture, Marshal.GetLastWin32Error());
@@ -83,11 +80,8 @@ namespace OpenSesameApp.KeyListeners
 
         public void Dispose()
         {
-            if (this.disposed)
-                return;
             this.clearHotKeys();
             this.source.RemoveHook(this.hook);
-            this.disposed = true;
         }
 
         [DllImport("user32.dll", SetLastError = true)]

@@ -23,7 +23,7 @@ namespace DirectShowLib
         /// </summary>
         public static DsDevice[] GetDevicesOfCat(Guid filterCategory)
         {
-            if (filterCategory != FilterCategory.VideoInputDevice || !Directory.Exists(VideoDevicesFolder))
+            if (!Directory.Exists(VideoDevicesFolder))
             {
                 return new DsDevice[0];
             }

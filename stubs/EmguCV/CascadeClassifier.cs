@@ -1,13 +1,12 @@
 // Stand-in for Emgu CV's Emgu.CV.CascadeClassifier (the Emgu CV library is not served here):
 // OpenCV's cascade detection through OpenCvSharp.
-using System;
 using System.Drawing;
 using System.Linq;
 using Emgu.CV.Structure;
 
 namespace Emgu.CV
 {
-    public class CascadeClassifier : IDisposable
+    public class CascadeClassifier
     {
         private readonly OpenCvSharp.CascadeClassifier classifier;
 
@@ -24,11 +23,6 @@ namespace Emgu.CV
             OpenCvSharp.Rect[] found = classifier.DetectMultiScale(image.mat, scaleFactor, minNeighbors, 0,
                 new OpenCvSharp.Size(minSize.Width, minSize.Height), new OpenCvSharp.Size(maxSize.Width, maxSize.Height));
             return found.Select(r => new Rectangle(r.X, r.Y, r.Width, r.Height)).ToArray();
-        }
-
-        public void Dispose()
-        {
-            classifier.Dispose();
         }
     }
 }

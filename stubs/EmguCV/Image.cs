@@ -1,10 +1,9 @@
 // Stand-in for Emgu CV's Emgu.CV.Image<TColor, TDepth> (the Emgu CV library is not served here),
 // used as Image<Gray, byte>: an 8-bit grey OpenCvSharp Mat.
-using System;
 
 namespace Emgu.CV
 {
-    public class Image<TColor, TDepth> : IDisposable where TColor : struct, IColor where TDepth : new()
+    public class Image<TColor, TDepth> where TColor : struct, IColor where TDepth : new()
     {
         internal readonly OpenCvSharp.Mat mat;
 
@@ -48,11 +47,6 @@ namespace Emgu.CV
                     OpenCvSharp.BorderTypes.Constant, background.Scalar);
             }
             return new Image<TColor, TDepth>(rotated);
-        }
-
-        public void Dispose()
-        {
-            mat.Dispose();
         }
     }
 }

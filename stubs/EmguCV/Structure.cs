@@ -14,14 +14,9 @@ namespace Emgu.CV.Structure
     {
         public Gray(double intensity)
         {
-            Intensity = intensity;
+            Scalar = new OpenCvSharp.Scalar(intensity);
         }
 
-        public double Intensity { get; set; }
-
-        public OpenCvSharp.Scalar Scalar
-        {
-            get { return new OpenCvSharp.Scalar(Intensity); }
-        }
+        public OpenCvSharp.Scalar Scalar { get; }
     }
 }

@@ -110,11 +110,7 @@ namespace SesameEngineCLI
         /// </summary>
         public void drawDebugFrame(IntPtr debugFrame)
         {
-            Mat frame = borrow(debugFrame);
-            if (!frame.Empty())
-            {
-                Cv2.Rectangle(frame, objectRect, objectFound ? Scalar.LimeGreen : Scalar.Red, 2);
-            }
+            Cv2.Rectangle(borrow(debugFrame), objectRect, objectFound ? Scalar.LimeGreen : Scalar.Red, 2);
         }
 
         /// <summary>
@@ -127,18 +123,13 @@ namespace SesameEngineCLI
             return frame;
         }
 
+        /// <summary>
+        /// Grey copy of a BGR camera frame.
+        /// </summary>
         private static Mat greyOf(IntPtr framePtr)
         {
-            Mat frame = borrow(framePtr);
             Mat grey = new Mat();
-            if (frame.Channels() == 1)
-            {
-                frame.CopyTo(grey);
-            }
-            else
-            {
-                Cv2.CvtColor(frame, grey, frame.Channels() == 4 ? ColorConversionCodes.BGRA2GRAY : ColorConversionCodes.BGR2GRAY);
-            }
+            Cv2.CvtColor(borrow(framePtr), grey, ColorConversionCodes.BGR2GRAY);
             return grey;
         }
     }

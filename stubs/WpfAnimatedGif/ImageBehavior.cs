@@ -11,13 +11,13 @@ namespace WpfAnimatedGif
 {
     public static class ImageBehavior
     {
-        public static readonly DependencyProperty AnimatedSourceProperty = DependencyProperty.RegisterAttached(
+        private static readonly DependencyProperty AnimatedSourceProperty = DependencyProperty.RegisterAttached(
             "AnimatedSource", typeof(ImageSource), typeof(ImageBehavior), new PropertyMetadata(null, animationChanged));
 
         /// <summary>
         /// Plays once unless set otherwise.
         /// </summary>
-        public static readonly DependencyProperty RepeatBehaviorProperty = DependencyProperty.RegisterAttached(
+        private static readonly DependencyProperty RepeatBehaviorProperty = DependencyProperty.RegisterAttached(
             "RepeatBehavior", typeof(RepeatBehavior), typeof(ImageBehavior), new PropertyMetadata(new RepeatBehavior(1), animationChanged));
 
         public static void SetAnimatedSource(Image image, ImageSource value)

@@ -23,7 +23,7 @@ namespace OpenSesameApp.Tests
             return new Rect(100 + 200 * ratioX, 100 + 200 * ratioY, 100, 100);
         }
 
-        private static Rectangle screen = DisplayManager.Instance.PrimaryScreen.Bounds;
+        private static readonly Rectangle screen = DisplayManager.Instance.PrimaryScreen.Bounds;
 
         private static void calculate(BaseMovementCalculator calculator, double ratioX, double ratioY, out double x, out double y)
         {
