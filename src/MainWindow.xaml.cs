@@ -715,7 +715,11 @@ namespace OpenSesameApp
             timer.Elapsed += (object sender, ElapsedEventArgs e) =>
             {
                 timer.Dispose();
-                checkForUpdates();
+                // As at start-up, a found update schedules the next check from its dialog.
+                if (!checkForUpdates())
+                {
+                    scheduleNextCheck();
+                }
             };
 
             // Each timer fires once and disposes itself; every round creates a new timer.
@@ -2053,6 +2057,7 @@ namespace OpenSesameApp
             isPaused = false;
             initialFaceFound = false;
             reportedFaceLost = false;
+            faceLostStopwatch.Reset();
             captureFaceFlag = true;
             if ((CursorControlModes)Properties.Settings.Default.cursorControlMode == CursorControlModes.Absolute)
             {
@@ -2076,6 +2081,7 @@ namespace OpenSesameApp
             {
                 if (!openedSesame)
                 {
+                    closeSesamePending = false;
                     return;
                 }
                 if (calibrationManager != null)
@@ -2142,6 +2148,7 @@ namespace OpenSesameApp
                 // An AutoDetectFace change made while tracking ran is applied only here.
                 if (shouldCheckForAutoDetectInEndOfRun)
                 {
+                    shouldCheckForAutoDetectInEndOfRun = false;
                     changeDetectionMode();
                 }
                 else

@@ -171,7 +171,7 @@ namespace OpenSesameApp.Onboarding
             
             currentPage = Int32.Parse((string)rb.Tag);
             obPageFrame.Navigate(onboardingPages[currentPage]);
-
+            updatePageNumberChanged();
         }
 
         private void showExercisePage(Page exercisePage)
