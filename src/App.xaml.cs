@@ -26,6 +26,9 @@ namespace OpenSesameApp
 
         private App()
         {
+            // Bound number boxes in Settings update their setting on every key; kept in step with
+            // the converted value, "2." would show as "2" and a decimal could not be typed.
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -50,6 +50,8 @@ namespace OpenSesameApp
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            // Closing raises no LostFocus; clearing the focus commits the box being edited.
+            FocusManager.SetFocusedElement(this, null);
             Properties.Settings.Default.PropertyChanged -= SettingChanged;
             Properties.Settings.Default.Save();
         }

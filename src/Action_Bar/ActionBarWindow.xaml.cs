@@ -102,6 +102,12 @@ namespace OpenSesameApp.Action_Bar
 
         public void updateItemLabel(SesameAction action, string label)
         {
+            // Names that were never added are ignored.
+            if (!this.liveItems.ContainsKey(action.Name))
+            {
+                return;
+            }
+
             this.liveItems[action.Name].Label = label;
         }
 

@@ -164,16 +164,18 @@ namespace OpenSesameApp.Actions.SesameActions
                 FrameworkUtils.runOnMainThread(() =>
                 {
                     scrollInterface.Hide();
+                    scrollInterface.setExitProgress(0);
                 });
                 exitTimer.Enabled = false;
                 exitTimerCurrent = 0;
-                scrollInterface.setExitProgress(0);
                 return;
             }
             else
             {
-                // Fraction from 0 to 1. For example, 1000 ms gives 0.5.
-                scrollInterface.setExitProgress(exitTimerCurrent / exitTimerInterval);
+                // Fraction from 0 to 1. For example, 1000 ms gives 0.5. The bar is a UI element,
+                // so the value is set on the main thread.
+                double progress = exitTimerCurrent / exitTimerInterval;
+                FrameworkUtils.runOnMainThread(() => scrollInterface.setExitProgress(progress));
             }
         }
 
