@@ -128,6 +128,11 @@ namespace OpenSesameApp
 
         private void btnConfigureActionBar_Click(object sender, RoutedEventArgs e)
         {
+            // During a run the bar is moved by dwelling on its tab instead.
+            if (mainWindow.isSesameRunning())
+            {
+                return;
+            }
             mainWindow.actionBar.configurePosition();
         }
 

@@ -148,6 +148,8 @@ namespace OpenSesameApp.Action_Bar
         /// </summary>
         public void configurePosition()
         {
+            // Configured between runs, while the bar is hidden; Done and Cancel hide it again.
+            show();
             actionBarWindow.configurePauseControlPosition();
         }
 

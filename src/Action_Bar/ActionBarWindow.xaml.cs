@@ -317,6 +317,10 @@ namespace OpenSesameApp.Action_Bar
                 button.Enabled = true;
             }
 
+            // The bar is drawn above the pointer while it moves, so the pointer has usually left
+            // it without the release that the MouseLeave handlers skip while moving.
+            this.releaseUnlessMouseOver();
+
             // Settings are written on the main thread. The int casts drop any fractional part of
             // the canvas position.
             FrameworkUtils.runOnMainThread(() =>
@@ -400,6 +404,9 @@ namespace OpenSesameApp.Action_Bar
 
             this.barPositionBeforeReposition = new Point(Canvas.GetLeft(this.rootCanvas), Canvas.GetTop(this.rootCanvas));
 
+            // The body shows even with no items, so there is a bar to drag.
+            AnimationUtils.animateOpacity(this.mainCanvas, 1, 300, 0);
+
             // dim background
             this.Background.Opacity = 0.5;
 
@@ -445,9 +452,7 @@ namespace OpenSesameApp.Action_Bar
             Point p = e.GetPosition(this.positioningTab);
             if (p.X < 0 || p.X > this.positioningTab.Width || p.Y < 0 || p.Y > this.positioningTab.Height)
             {
-                AnimationUtils.animateOpacity(this.positioningTab, 0, 200, 0);
-                this.highlightActionBar(false);
-                this.ActionBarReleaseTimerControlEvent?.Invoke();
+                this.releaseTimerControl();
             }
         }
 
@@ -463,13 +468,32 @@ namespace OpenSesameApp.Action_Bar
             Point p = e.GetPosition(this.mainCanvas);
             if (p.X < 0 || p.X > this.mainCanvas.Width || p.Y < 0 || p.Y > this.mainCanvas.Height)
             {
-                AnimationUtils.animateOpacity(this.positioningTab, 0, 200, 0);
-                this.highlightActionBar(false);
-                this.ActionBarReleaseTimerControlEvent?.Invoke();
+                this.releaseTimerControl();
             }
 
             // The move timer stops on every leave, even when the bar stays highlighted.
             this.positionTimer.Stop();
+        }
+
+        /// <summary>
+        /// Hides the tab, drops the highlight and hands timer control back.
+        /// </summary>
+        private void releaseTimerControl()
+        {
+            AnimationUtils.animateOpacity(this.positioningTab, 0, 200, 0);
+            this.highlightActionBar(false);
+            this.ActionBarReleaseTimerControlEvent?.Invoke();
+        }
+
+        /// <summary>
+        /// For a move or a drag that ends with the pointer outside the bar and its tab.
+        /// </summary>
+        private void releaseUnlessMouseOver()
+        {
+            if (!this.mainCanvas.IsMouseOver && !this.positioningTab.IsMouseOver)
+            {
+                this.releaseTimerControl();
+            }
         }
 
         private void highlightActionBar(bool highlight)
@@ -534,6 +558,8 @@ namespace OpenSesameApp.Action_Bar
             this.btnCancelConfiguringPauseLocation.Visibility = Visibility.Hidden;
             this.btnResetConfiguringPauseLocation.Visibility = Visibility.Hidden;
 
+            // Configuring disabled moving; the next run starts with the move tab available.
+            this.movingEnabled = true;
             this.Hide();
         }
 
@@ -550,6 +576,7 @@ namespace OpenSesameApp.Action_Bar
                 this.isDraggingBar = false;
                 AnimationUtils.animateOpacity(this.positioningTab, 0, 300, 0);
                 this.positioningTabRect.Fill = new SolidColorBrush(Color.FromArgb(102, 255, 255, 255));
+                this.releaseUnlessMouseOver();
             }
 
             // Runs on every mouse-up in the window, whether or not a drag just ended.
