@@ -47,6 +47,7 @@ namespace OpenSesameApp
             {
                 MessageBox.Show(FlavorManager.MainWindowTitle + " already running. Please re-open it from the taskbar.", "Attention");
                 Current.Shutdown();
+                return;
             }
             else
             {

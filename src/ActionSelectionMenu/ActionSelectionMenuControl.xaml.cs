@@ -283,6 +283,12 @@ namespace OpenSesameApp.ActionSelectionMenu
             // IsOpen drops at once so updateMousePosition ignores input during the exit animation.
             IsOpen = false;
 
+            // A dwell still running must not approve or cancel the hidden menu, this open's
+            // progress bar goes with it, and an item handed out again counts as newly entered.
+            aactionSelectionTimer.Stop();
+            mainCanvas.Children.Remove(actionTimerProgressBar);
+            selectedMenuItem = null;
+
             animating = true;
             AnimationUtils.animateScale(asmBackground, 0, 150, 50);
 
@@ -392,7 +398,7 @@ namespace OpenSesameApp.ActionSelectionMenu
             else
             {
                 //Finished selecting a result. Tell OpenSesameApp
-                FrameworkUtils.runOnMainThread(() => { ActionSelectionMenuApprovedEvent(currentSelectedItem.Action.Name); });
+                FrameworkUtils.runOnMainThread(() => { ActionSelectionMenuApprovedEvent(selectedAction.Name); });
             }
         }
 
@@ -517,6 +523,9 @@ namespace OpenSesameApp.ActionSelectionMenu
                     {
                         activeMenuItems.AddRange(newItemList);
                         animating = false;
+                        // Hidden while switching, when the new items were not listed yet.
+                        if (!IsOpen)
+                            hideMenu();
                     };
                 }
                 else

@@ -186,6 +186,16 @@ namespace OpenSesameApp.Action_Bar
                 // already excludes it.
                 this.liveItems.Remove(action.Name);
 
+                // Items to the right of the removed one close the gap, so the next item added
+                // at the end does not land on one of them.
+                foreach (ActionBarItem item in this.liveItems.Values)
+                {
+                    if (Canvas.GetLeft(item) > Canvas.GetLeft(removing))
+                    {
+                        AnimationUtils.animateX(item, Canvas.GetLeft(item) - (removing.Width + 6), this.showing ? 300 : 0, 0);
+                    }
+                }
+
                 if (this.showing)
                 {
                     // Animate remove
@@ -350,20 +360,20 @@ namespace OpenSesameApp.Action_Bar
                 Canvas.SetTop(this.rootCanvas, MathUtils.clamp<double>(y, 0, maxY));
             } else
             {
-                // mouseX is absolute, so MinX is subtracted to get a window-relative X. Y gets no
-                // such offset.
+                // The pointer and the display bounds are absolute, so MinX and MinY are subtracted
+                // to get window-relative canvas coordinates.
                 double x = mouseX - displayManager.MinX - (this.mainCanvas.Width / 2);
-                double y = mouseY - this.mainCanvas.Height - 15;
+                double y = mouseY - displayManager.MinY - this.mainCanvas.Height - 15;
 
                 // Calculate local display
                 System.Drawing.Rectangle localDisplay = displayManager.getBoundsForAbsolute(mouseX);
                 // X may range over the full window width, crossing displays. Y is bounded by the
                 // display under the pointer.
                 double maxX = this.Width - this.mainCanvas.Width;
-                double maxY = localDisplay.Bottom - this.mainCanvas.Height - this.positioningTab.Height + 30;
+                double maxY = localDisplay.Bottom - displayManager.MinY - this.mainCanvas.Height - this.positioningTab.Height + 30;
 
                 Canvas.SetLeft(this.rootCanvas, MathUtils.clamp<double>(x, 0, maxX));
-                Canvas.SetTop(this.rootCanvas, MathUtils.clamp<double>(y, localDisplay.Top, maxY));
+                Canvas.SetTop(this.rootCanvas, MathUtils.clamp<double>(y, localDisplay.Top - displayManager.MinY, maxY));
             }
         }
 
@@ -610,10 +620,10 @@ namespace OpenSesameApp.Action_Bar
                     // The display lookup here uses the window-relative X (getBoundsForRelative),
                     // unlike the absolute lookup in updateMovement.
                     double maxX = this.Width - this.mainCanvas.Width;
-                    double maxY = localDisplay.Bottom - this.mainCanvas.Height - this.positioningTab.Height + 30;
+                    double maxY = localDisplay.Bottom - displayManager.MinY - this.mainCanvas.Height - this.positioningTab.Height + 30;
 
                     Canvas.SetLeft(this.rootCanvas, MathUtils.clamp<double>(newX, 0, maxX));
-                    Canvas.SetTop(this.rootCanvas, MathUtils.clamp<double>(newY, localDisplay.Top, maxY));
+                    Canvas.SetTop(this.rootCanvas, MathUtils.clamp<double>(newY, localDisplay.Top - displayManager.MinY, maxY));
                 }
             }
         }

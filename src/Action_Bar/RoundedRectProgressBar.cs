@@ -81,8 +81,8 @@ namespace OpenSesameApp.Action_Bar
             rightHalfCircle.Height = mainCanvas.ActualHeight;
             rightHalfCircle.Width = mainCanvas.ActualHeight;
             rightHalfCircle.rotate(270);
-            // Uses the Width set on this control, not the laid-out width.
-            Canvas.SetLeft(rightHalfCircle, this.Width - rightHalfCircle.Width);
+            // Uses the laid-out width, so a bar sized by its parent is laid out as well.
+            Canvas.SetLeft(rightHalfCircle, mainCanvas.ActualWidth - rightHalfCircle.Width);
 
             topLine.HorizontalAlignment = HorizontalAlignment.Left;
             topLine.Width = 0;
@@ -96,7 +96,7 @@ namespace OpenSesameApp.Action_Bar
             bottomLine.HorizontalAlignment = HorizontalAlignment.Right;
             bottomLine.Width = 0;
             Canvas.SetRight(bottomLine, leftHalfCircle.Width / 2);
-            Canvas.SetTop(bottomLine, Height - (bottomLine.StrokeThickness / 2));
+            Canvas.SetTop(bottomLine, mainCanvas.ActualHeight - (bottomLine.StrokeThickness / 2));
 
             // Half circle arc is pi times the radius, and the diameter is the canvas height.
             // Height 40 gives about 62.83.
@@ -104,7 +104,7 @@ namespace OpenSesameApp.Action_Bar
             // Straight part between the two circle centres. Width 200 and height 40 give 160, a
             // total of about 445.7, a half circle ratio of about 0.141 and a line ratio of about
             // 0.359.
-            lineLength = Width - (leftHalfCircle.Width / 2) - (rightHalfCircle.Width / 2);
+            lineLength = mainCanvas.ActualWidth - (leftHalfCircle.Width / 2) - (rightHalfCircle.Width / 2);
             totalLength = (2 * halfCircleLength) + (2 * lineLength);
 
             halfCircleRatio = halfCircleLength / totalLength;

@@ -110,6 +110,7 @@ namespace OpenSesameApp.KeyListeners
                 return;
 
             this.hotKeysHelper.Dispose();
+            AppDomain.CurrentDomain.UnhandledException -= this.CurrentDomain_UnhandledException;
 
             if (this.globalKeyboardHook != null)
                 this.globalKeyboardHook.Dispose();

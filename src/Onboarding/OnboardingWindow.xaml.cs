@@ -154,6 +154,7 @@ namespace OpenSesameApp.Onboarding
             storyboard.Completed += new EventHandler(delegate (object o, EventArgs e)
             {
                 this.Close();
+                GlobalEvents.onInterfaceWindowAdded -= CalibrationFinised;
                 isOnboardingShown = false;
                 activeOnboardingWindow = null;
             });

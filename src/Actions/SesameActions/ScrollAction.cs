@@ -53,7 +53,11 @@ namespace OpenSesameApp.Actions.SesameActions
             // the right screen edge. Otherwise it is on the left.
             exitOnRight = scaledX + 200 <= SystemHelpers.fixDpiX((int)FrameworkUtils.getScreenSize().Width);
 
-            scrollInterface = new ScrollActionWindow();
+            // One window serves every scroll session; it is only hidden between them.
+            if (scrollInterface == null)
+                scrollInterface = new ScrollActionWindow();
+            // setPoint dims both arrows, so no direction is shown yet.
+            scrollDirection = 0;
             scrollInterface.setPoint(scaledX, scaledY);
             scrollInterface.setExitProgress(0);
             scrollInterface.Show();
@@ -82,6 +86,8 @@ namespace OpenSesameApp.Actions.SesameActions
                 if (!exiting)
                 {
                     exiting = true;
+                    // Both arrows are dimmed, so scrolling on afterwards highlights its arrow again.
+                    scrollDirection = 0;
                     FrameworkUtils.runOnMainThread(() =>
                     {
                         scrollInterface.stopScroll(false);
