@@ -850,17 +850,17 @@ namespace OpenSesameApp
 
         private void asmActionSelected(string action)
         {
-            ActionManager stam = ActionManager.Instance;
+            ActionManager actionManager = ActionManager.Instance;
             // The action starts at the dwell point stored when the dwell completed.
-            stam.startAction(action, actionTriggeredX, actionTriggeredY);
-            if (stam.hasFlag(16))
+            actionManager.startAction(action, actionTriggeredX, actionTriggeredY);
+            if (actionManager.hasFlag(SesameAction.FLAG_DISABLES_POINTER_MOVEMENT))
             {
                 mouseX = actionTriggeredX;
                 mouseY = actionTriggeredY;
             }
-            // An action with flag 1 adds a Quit_Always button, with its label depending on the
+            // An action with FLAG_CONTINUOUS adds a Quit_Always button, with its label depending on the
             // action, plus a handler that removes the button when it is used.
-            if (stam.getActionByName(action).hasFlag(1))
+            if (actionManager.getActionByName(action).hasFlag(SesameAction.FLAG_CONTINUOUS))
             {
                 string quitAlwaysText;
                 if (action == "Always_Click")
@@ -871,7 +871,6 @@ namespace OpenSesameApp
                 {
                     quitAlwaysText = "STOP\nDRAGGING";
                 }
-                ActionManager actionManager = ActionManager.Instance;
                 actionBar.addAction(actionManager.getActionByName("Quit_Always"), quitAlwaysText);
                 actionBar.ActionBarActionOccuredEvent += quitAlwaysModeActionPerformed;
             }
@@ -1193,7 +1192,7 @@ namespace OpenSesameApp
             }
             // The pointer is driven from the main thread using mouseX and mouseY, which the
             // capture thread computed. The pointer is not moved while the menu is open, or while
-            // the action manager has flag 16 set.
+            // the action manager has FLAG_DISABLES_POINTER_MOVEMENT set.
             if (isProcessing && openedSesame)
             {
                 interfaceWindow.updateVisualFeedback(frameBitmapSource, transformScreenToCamera(faceLocation));
@@ -1205,7 +1204,7 @@ namespace OpenSesameApp
                 if (faceFound)
                 {
                     initialFaceFound = true;
-                    if (!ActionManager.Instance.hasFlag(16))
+                    if (!ActionManager.Instance.hasFlag(SesameAction.FLAG_DISABLES_POINTER_MOVEMENT))
                     {
                         if (!interfaceWindow.isActionSelectionMenuOpen())
                         {
@@ -1525,7 +1524,7 @@ namespace OpenSesameApp
                                 faceFound = true;
 
                                 currentMovementCalculator.calculate(faceLocation, out mouseX, out mouseY,
-                                    ActionManager.Instance.hasFlag(16));
+                                    ActionManager.Instance.hasFlag(SesameAction.FLAG_DISABLES_POINTER_MOVEMENT));
                                 var actionManager = ActionManager.Instance;
 
                                 if (actionBar.IsMoving)
@@ -1533,7 +1532,7 @@ namespace OpenSesameApp
                                     actionBar.updateActionBarMovement(mouseX, mouseY);
                                 }
 
-                                if (actionManager.isInMidAction() && actionManager.CurrentAction.hasFlag(8))
+                                if (actionManager.isInMidAction() && actionManager.CurrentAction.hasFlag(SesameAction.FLAG_UPDATABLE))
                                 {
                                     actionManager.updateAction(mouseX, mouseY, currentMovementCalculator.getFaceLocXRatio(), currentMovementCalculator.getFaceLocYRatio());
                                 }
@@ -1544,7 +1543,7 @@ namespace OpenSesameApp
                                     // progress ring. A moving action bar still lets the dwell run
                                     // while the bar holds timer control, so a dwell can drop the
                                     // bar.
-                                    if (isPaused || dontClick || (actionBarHasTimerControl && !actionBar.IsMoving) || Properties.Settings.Default.NoClickMode || actionManager.hasFlag(4))
+                                    if (isPaused || dontClick || (actionBarHasTimerControl && !actionBar.IsMoving) || Properties.Settings.Default.NoClickMode || actionManager.hasFlag(SesameAction.FLAG_DISABLE_TIMER))
                                     {
                                         if (pointerTimer.IsRunning)
                                         {
@@ -2172,7 +2171,7 @@ namespace OpenSesameApp
         {
             actionBar.hide();
             SesameAction action = ActionManager.Instance.CurrentAction;
-            if (action != null && action.hasFlag(1))
+            if (action != null && action.hasFlag(SesameAction.FLAG_CONTINUOUS))
             {
                 actionBar.removeAction(ActionManager.Instance.getActionByName("Quit_Always"));
             }

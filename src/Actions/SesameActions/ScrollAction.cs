@@ -27,7 +27,7 @@ namespace OpenSesameApp.Actions.SesameActions
         private double exitTimerCurrent;
         private System.Timers.Timer exitTimer;
 
-        public ScrollAction() : base("Scroll", 30)
+        public ScrollAction() : base("Scroll", FLAG_MULTISTEP | FLAG_DISABLE_TIMER | FLAG_UPDATABLE | FLAG_DISABLES_POINTER_MOVEMENT)
         {
             scrollDirection = 0;
 
