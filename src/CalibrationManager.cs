@@ -563,12 +563,12 @@ namespace OpenSesameApp
                 // This runs while the state is still UP_DOWN. FINISHED is set afterwards.
                 calibrationFinishedMeasuring(horizontalRange, verticalRange);
                 // Analytics report each side separately, not the minimum used above.
-                Analytics.Instance.TrackAsync("Finished Horizontal Calibration", new System.Collections.Generic.Dictionary<string, double> {
+                Analytics.Instance.TrackAsync(AnalyticEvents.FinishedHorizontalCalibration, new System.Collections.Generic.Dictionary<string, double> {
                     { "Left", (mCalibratedCenter.X - mCalibratedRect.Left) / mCalibratedOriginalRect.Width },
                     { "Right", (mCalibratedRect.Right - mCalibratedCenter.X) / mCalibratedOriginalRect.Width }
                 });
 
-                Analytics.Instance.TrackAsync("Finished Vertical Calibration", new System.Collections.Generic.Dictionary<string, double> {
+                Analytics.Instance.TrackAsync(AnalyticEvents.FinishedVerticalCalibration, new System.Collections.Generic.Dictionary<string, double> {
                     { "Top", (mCalibratedCenter.Y - mCalibratedRect.Top) / mCalibratedOriginalRect.Height },
                     { "Bottom", (mCalibratedRect.Bottom - mCalibratedCenter.Y) / mCalibratedOriginalRect.Height }
                 });

@@ -635,7 +635,7 @@ namespace OpenSesameApp
         private void stopTrackingHotKey()
         {
             Log.Information("HOTKEY: stop tracking");
-            Analytics.Instance.TrackAsync("Stop Tracking HotKey Pressed");
+            Analytics.Instance.TrackAsync(AnalyticEvents.StopTrackingHotKeyPressed);
             stopTrackingCommand();
         }
 
@@ -751,9 +751,9 @@ namespace OpenSesameApp
 
                         updater.OnDownloadErrorEvent += (errorCode) =>
                         {
-                            // Error code 3 shows no message, but every error code reschedules the
+                            // ERROR_USER_DECLINED shows no message, but every error code reschedules the
                             // check.
-                            if (errorCode != 3)
+                            if (errorCode != ApplicationUpdater.ERROR_USER_DECLINED)
                             {
                                 MessageBox.Show("Couldn't download update, Please try again later.\nIf the problem persists, contact Sesame at support@vendor.example", "Couldn't Update", System.Windows.MessageBoxButton.OK);
                             }
@@ -778,7 +778,7 @@ namespace OpenSesameApp
 
         private void setupMainWindowAndstartupCamera()
         {
-            Analytics.Instance.TrackAsync("Application Launched", new Dictionary<string, string>()
+            Analytics.Instance.TrackAsync(AnalyticEvents.ApplicationLaunched, new Dictionary<string, string>()
             {
                 {"App Version", Assembly.GetExecutingAssembly().GetName().Version.ToString() }
             });
@@ -1759,10 +1759,10 @@ namespace OpenSesameApp
         /// </summary>
         private void reportAnalyticsUptime()
         {
-            if ((int)((uptimeStopwatch.ElapsedMilliseconds / 1000) / 30) * uptimeSecondsDelta != lastReportedUptimeSeconds)
+            if ((int)((uptimeStopwatch.ElapsedMilliseconds / 1000) / uptimeSecondsDelta) * uptimeSecondsDelta != lastReportedUptimeSeconds)
             {
-                lastReportedUptimeSeconds = ((uptimeStopwatch.ElapsedMilliseconds / 1000 / 30) * 30);
-                Analytics.Instance.TrackAsync("Uptime", new { UptimeInSeconds = lastReportedUptimeSeconds });
+                lastReportedUptimeSeconds = ((uptimeStopwatch.ElapsedMilliseconds / 1000 / uptimeSecondsDelta) * uptimeSecondsDelta);
+                Analytics.Instance.TrackAsync(AnalyticEvents.Uptime, new { UptimeInSeconds = lastReportedUptimeSeconds });
             }
         }
 
@@ -1923,7 +1923,7 @@ namespace OpenSesameApp
                 btnStartTracking.IsEnabled = false;
                 cmbCameraList.IsEnabled = false;
                 Topmost = false;
-                Analytics.Instance.TrackAsync("Start Tracking Clicked", new { isAutoDetectFace, isAlwaysClick });
+                Analytics.Instance.TrackAsync(AnalyticEvents.StartTrackingClicked, new { isAutoDetectFace, isAlwaysClick });
                 loadSettings();
                 if (isAutoDetectFace)
                 {

@@ -13,7 +13,7 @@ namespace OpenSesameApp.Actions.SesameActions
 
         public override void startAction(double x, double y)
         {
-            Analytics.Instance.TrackAsync("Reposition Selected", null);
+            Analytics.Instance.TrackAsync(AnalyticEvents.RepositionSelected, null);
             Application.Current.sesameMainWindow().requestReposition();
         }
     }
