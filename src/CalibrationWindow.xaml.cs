@@ -297,7 +297,7 @@ namespace OpenSesameApp
             // rect's left edge scaled to the canvas: with a width of 640 and Left 160, the margin
             // is -0.75 of the width and the edge sits at 0.25.
             leftGrid.Margin = new Thickness(
-                -1 * (((double)captureWidth - mCalibratedRect.Left) / (double)captureWidth) * leftGrid.ActualWidth,
+                -1 * ((captureWidth - mCalibratedRect.Left) / captureWidth) * leftGrid.ActualWidth,
                 0,
                 0,
                 0);
@@ -307,7 +307,7 @@ namespace OpenSesameApp
             rightGrid.Margin = new Thickness(
                 0,
                 0,
-                -1 * ((double)mCalibratedRect.Right / (double)captureWidth) * rightGrid.ActualWidth,
+                -1 * (mCalibratedRect.Right / captureWidth) * rightGrid.ActualWidth,
                 0);
         }
 
@@ -318,10 +318,10 @@ namespace OpenSesameApp
             imgLeftArrow.Visibility = imgRightArrow.Visibility = Visibility.Hidden;
 
             // Scales the rect's X to canvas pixels: X 160 of 640 on a 1280 px canvas gives 320.
-            upDownLeftMargin = ((double)mCalibratedRect.X / (double)captureWidth) * cameraCanvas.ActualWidth;
+            upDownLeftMargin = (mCalibratedRect.X / captureWidth) * cameraCanvas.ActualWidth;
 
             // up/down lengths
-            upGrid.Width = downGrid.Width = ((double)mCalibratedRect.Width / (double)captureWidth) * cameraCanvas.ActualWidth;
+            upGrid.Width = downGrid.Width = (mCalibratedRect.Width / captureWidth) * cameraCanvas.ActualWidth;
 
             // up/down elements
             canvasUpArrow.Margin = new Thickness(
@@ -345,7 +345,7 @@ namespace OpenSesameApp
             // upGrid's height serves for both.
             upGrid.Margin = new Thickness(
                 upDownLeftMargin,
-                -1 * (((double)captureHeight - mCalibratedRect.Top) / (double)captureHeight) * upGrid.ActualHeight,
+                -1 * ((captureHeight - mCalibratedRect.Top) / captureHeight) * upGrid.ActualHeight,
                 0,
                 0);
 
@@ -353,7 +353,7 @@ namespace OpenSesameApp
                 upDownLeftMargin,
                 0,
                 0,
-                -1 * ((double)mCalibratedRect.Bottom / (double)captureHeight) * upGrid.ActualHeight
+                -1 * (mCalibratedRect.Bottom / captureHeight) * upGrid.ActualHeight
                 );
         }
 

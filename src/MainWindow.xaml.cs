@@ -940,15 +940,15 @@ namespace OpenSesameApp
 
         private void setInitialFaceLocation()
         {
-            var relativeLocation = imgCameraPreview.TransformToAncestor((Visual)((TopContainerWindow)Application.Current.MainWindow).mainWindow).Transform(new Point(0, 0));
+            var relativeLocation = imgCameraPreview.TransformToAncestor(((TopContainerWindow)Application.Current.MainWindow).mainWindow).Transform(new Point(0, 0));
             double width = imgCameraPreview.Width;
             // This is the preview height; for example, 0.625 * 480 = 300.
-            double frameWidth = screenToFrameRatio * captureHeight;
+            double height = screenToFrameRatio * captureHeight;
             double heightProportion = 1.0 / 3;
             double widthProportion = 0.20d;
             // A centred rectangle 20% of the preview wide and a third high. For a 400x300 preview
             // it is (160,100,80,100).
-            faceLocation = new Rect((1 - widthProportion) * width / 2, (1 - heightProportion) * frameWidth / 2, widthProportion * width, heightProportion * frameWidth);
+            faceLocation = new Rect((1 - widthProportion) * width / 2, (1 - heightProportion) * height / 2, widthProportion * width, heightProportion * height);
             setMovementRangeAccordingToFaceLocation(false);
         }
 

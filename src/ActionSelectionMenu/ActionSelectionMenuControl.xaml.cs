@@ -53,7 +53,7 @@ namespace OpenSesameApp.ActionSelectionMenu
         public double menuItemsOffsetAngle;
 
         //The action timer
-        private OpenSesameApp.Utils.ActionTimer aactionSelectionTimer;
+        private OpenSesameApp.Utils.ActionTimer actionSelectionTimer;
 
         //And the relevant indicator
         private CircularProgressBar actionTimerProgressBar;
@@ -107,9 +107,9 @@ namespace OpenSesameApp.ActionSelectionMenu
         {
             // Pre-fills the pool with one item per action in the starting group. getFreeItem
             // allocates more when the pool runs dry, so a short pool only costs allocations.
-            int a = actionSelectionModel.CurrentActiveGroup.Actions.Count;
+            int actionCount = actionSelectionModel.CurrentActiveGroup.Actions.Count;
 
-            for (int i = 0; i < a; i++)
+            for (int i = 0; i < actionCount; i++)
             {
                 ActionSelectionMenuItem asmi = new ActionSelectionMenuItem();
                 freeMenuItems.Enqueue(asmi);
@@ -160,13 +160,13 @@ namespace OpenSesameApp.ActionSelectionMenu
             asmCaption.Text = null;
 
             //Just roll with it
-            aactionSelectionTimer = new OpenSesameApp.Utils.ActionTimer();
+            actionSelectionTimer = new OpenSesameApp.Utils.ActionTimer();
             // A new timer is built on every open with 50 ms ticks. The full interval is the
             // setting in seconds times 1000, e.g. 1.5 becomes 1500 ms.
-            aactionSelectionTimer.ActionIntervalOver += () => handleTimerOver();
-            aactionSelectionTimer.Interval = 50; //50 ms
-            aactionSelectionTimer.ActionInterval = OpenSesameApp.Properties.Settings.Default.ActionSelectionTimeSeconds * 1000;
-            actionTimerProgressBar.attachActionTimer(aactionSelectionTimer);
+            actionSelectionTimer.ActionIntervalOver += () => handleTimerOver();
+            actionSelectionTimer.Interval = 50; //50 ms
+            actionSelectionTimer.ActionInterval = OpenSesameApp.Properties.Settings.Default.ActionSelectionTimeSeconds * 1000;
+            actionTimerProgressBar.attachActionTimer(actionSelectionTimer);
         }
 
         //Create and initialize a new menu item
@@ -269,9 +269,9 @@ namespace OpenSesameApp.ActionSelectionMenu
                     runnable = () => { };
                 }
 
-                var tempData = menuItem.Action.Position;
+                var position = menuItem.Action.Position;
 
-                AnimationUtils.animateScaleXY(menuItem, 1, tempData.X, tempData.Y, 300, 100 + (50 * i), runnable);
+                AnimationUtils.animateScaleXY(menuItem, 1, position.X, position.Y, 300, 100 + (50 * i), runnable);
             }
         }
 
@@ -285,7 +285,7 @@ namespace OpenSesameApp.ActionSelectionMenu
 
             // A dwell still running must not approve or cancel the hidden menu, this open's
             // progress bar goes with it, and an item handed out again counts as newly entered.
-            aactionSelectionTimer.Stop();
+            actionSelectionTimer.Stop();
             mainCanvas.Children.Remove(actionTimerProgressBar);
             selectedMenuItem = null;
 
@@ -356,7 +356,7 @@ namespace OpenSesameApp.ActionSelectionMenu
             Canvas.SetTop(actionTimerProgressBar, Canvas.GetTop(menuItem));
 
             //Start running the timer
-            aactionSelectionTimer.Start();
+            actionSelectionTimer.Start();
         }
 
         /// <summary>
@@ -533,9 +533,9 @@ namespace OpenSesameApp.ActionSelectionMenu
                     runnable = () => { };
                 }
 
-                var tempData = menuItem.Action.Position;
+                var position = menuItem.Action.Position;
 
-                AnimationUtils.animateScaleXY(menuItem, 1, tempData.X, tempData.Y, 300, 50, runnable);
+                AnimationUtils.animateScaleXY(menuItem, 1, position.X, position.Y, 300, 50, runnable);
             }
         }
 
@@ -560,7 +560,7 @@ namespace OpenSesameApp.ActionSelectionMenu
             asmBackgroundTint.Visibility = Visibility.Hidden;
 
             //Stop the timer
-            aactionSelectionTimer.Stop();
+            actionSelectionTimer.Stop();
         }
 
         /// <summary>
